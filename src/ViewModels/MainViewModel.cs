@@ -1,12 +1,15 @@
 /*
  * The main window's state: the configuration being edited, the option lists that its combo boxes
- * offer, the select-all flags of the four editable grids, the commands that add rows, and the
- * window's texts in the selected language. The indexer gives a key's text from one static table;
+ * offer, the select-all flags of the four editable grids, the commands that add rows, the gateways
+ * found on the network with the commands that talk to the selected one, and the window's texts in
+ * the selected language. A gateway that cannot be reached never throws out of a command: its
+ * error becomes an unavailable status. The indexer gives a key's text from one static table;
  * a language change raises PropertyChanged for SelectedLanguage and "Item[]" so that every bound
  * text and column header is drawn again. No WPF type is used here.
  */
 using Pn2MbConfigurator.Commands;
 using Pn2MbConfigurator.Models;
+using Pn2MbConfigurator.Services;
 using System.Collections.ObjectModel;
 
 namespace Pn2MbConfigurator.ViewModels;
@@ -60,8 +63,35 @@ public sealed class MainViewModel : ObservableObject
         ["remove"] = ["Remove selected", "删除所选"],
         ["run_as_user"] = ["Run as user", "运行用户"],
         ["bind_if"] = ["Bind interface", "绑定接口"],
+        ["discover"] = ["Discover", "搜索"],
+        ["discovery_address"] = ["Discovery address", "搜索地址"],
+        ["refresh_status"] = ["Refresh status", "刷新状态"],
+        ["load_config"] = ["Load", "读取配置"],
+        ["save_config"] = ["Save", "保存配置"],
+        ["ok"] = ["OK", "正常"],
+        ["message"] = ["Message", "消息"],
+        ["service_state"] = ["Service state", "服务状态"],
+        ["uptime"] = ["Uptime", "运行时间"],
+        ["last_update"] = ["Last update", "最后更新"],
+        ["config_path"] = ["Config path", "配置路径"],
+        ["config_exists"] = ["Config exists", "配置存在"],
+        ["version"] = ["Version", "版本"],
+        ["bind_ip"] = ["Bind IP", "绑定 IP"],
+        ["serial_port_count"] = ["Serial ports", "串口数"],
+        ["tcp_slave_count"] = ["TCP slaves", "TCP 从站数"],
+        ["slave_count"] = ["Slaves", "从站数"],
+        ["mapping_count"] = ["Mappings", "映射数"],
+        ["serial_number"] = ["Serial number", "序列号"],
+        ["network_dhcp"] = ["DHCP", "DHCP"],
+        ["network_ip"] = ["IP address", "IP 地址"],
+        ["network_mask"] = ["Subnet mask", "子网掩码"],
+        ["network_gateway"] = ["Gateway", "网关"],
+        ["identity_source"] = ["Identity source", "标识来源"],
+        ["network_source"] = ["Network source", "网络来源"],
+        ["persistent_path"] = ["Persistent path", "持久化路径"],
     };
 
+    private readonly GatewayClient _gateway = new();
     private string _selectedLanguage = "en";
     private GatewayConfig _config = new();
     private bool _selectAllSerialPorts;
@@ -71,6 +101,9 @@ public sealed class MainViewModel : ObservableObject
     private IReadOnlyList<IntOptionItem> _serialPortOptions = [];
     private IReadOnlyList<IntOptionItem> _tcpSlaveOptions = [];
     private IReadOnlyList<IntOptionItem> _slaveOptions = [];
+    private string _discoveryAddress = "255.255.255.255";
+    private DiscoveredGateway? _selectedGateway;
+    private GatewayStatus _status = new();
 
     public MainViewModel()
     {
@@ -78,6 +111,10 @@ public sealed class MainViewModel : ObservableObject
         AddTcpSlaveCommand = AddRowCommand(() => Config.TcpSlaves);
         AddSlaveCommand = AddRowCommand(() => Config.Slaves);
         AddMappingCommand = AddRowCommand(() => Config.Mapping);
+        DiscoverCommand = new AsyncRelayCommand(() => CallGatewayAsync(DiscoverAsync));
+        RefreshStatusCommand = new AsyncRelayCommand(() => CallGatewayAsync(RefreshStatusAsync), IsGatewaySelected);
+        LoadConfigCommand = new AsyncRelayCommand(() => CallGatewayAsync(LoadConfigAsync), IsGatewaySelected);
+        SaveConfigCommand = new AsyncRelayCommand(() => CallGatewayAsync(SaveConfigAsync), IsGatewaySelected);
         RefreshDerivedOptions();
     }
 
@@ -185,6 +222,42 @@ public sealed class MainViewModel : ObservableObject
     public AsyncRelayCommand AddTcpSlaveCommand { get; }
     public AsyncRelayCommand AddSlaveCommand { get; }
     public AsyncRelayCommand AddMappingCommand { get; }
+    public AsyncRelayCommand DiscoverCommand { get; }
+    public AsyncRelayCommand RefreshStatusCommand { get; }
+    public AsyncRelayCommand LoadConfigCommand { get; }
+    public AsyncRelayCommand SaveConfigCommand { get; }
+
+    /// <summary>
+    /// Where the discovery datagram goes: the broadcast address, or 127.0.0.1 for a gateway
+    /// stand-in on this machine.
+    /// </summary>
+    public string DiscoveryAddress
+    {
+        get => _discoveryAddress;
+        set => SetProperty(ref _discoveryAddress, value);
+    }
+
+    public ObservableCollection<DiscoveredGateway> DiscoveredGateways { get; } = new();
+
+    public DiscoveredGateway? SelectedGateway
+    {
+        get => _selectedGateway;
+        set
+        {
+            if (!SetProperty(ref _selectedGateway, value))
+                return;
+
+            RefreshStatusCommand.RaiseCanExecuteChanged();
+            LoadConfigCommand.RaiseCanExecuteChanged();
+            SaveConfigCommand.RaiseCanExecuteChanged();
+        }
+    }
+
+    public GatewayStatus Status
+    {
+        get => _status;
+        private set => SetProperty(ref _status, value);
+    }
 
     /// <summary>
     /// Rebuilds the lists that the slave and mapping rows pick their serial port, TCP slave and
@@ -200,6 +273,53 @@ public sealed class MainViewModel : ObservableObject
     private static List<IntOptionItem> RowOptions(int count)
     {
         return Enumerable.Range(0, count).Select(index => new IntOptionItem(index, (index + 1).ToString())).ToList();
+    }
+
+    private bool IsGatewaySelected()
+    {
+        return SelectedGateway != null;
+    }
+
+    private async Task CallGatewayAsync(Func<Task> call)
+    {
+        try
+        {
+            await call();
+        }
+        catch (Exception error)
+        {
+            Status = GatewayStatus.CreateUnavailable(error.Message);
+        }
+    }
+
+    private async Task DiscoverAsync()
+    {
+        var gateways = await _gateway.DiscoverAsync(DiscoveryAddress);
+        DiscoveredGateways.Clear();
+        foreach (var gateway in gateways)
+            DiscoveredGateways.Add(gateway);
+
+        SelectedGateway = DiscoveredGateways.FirstOrDefault();
+    }
+
+    private async Task RefreshStatusAsync()
+    {
+        Status = await _gateway.GetStatusAsync(SelectedGateway!.Address);
+    }
+
+    private async Task LoadConfigAsync()
+    {
+        Config = await _gateway.GetConfigAsync(SelectedGateway!.Address);
+        RefreshDerivedOptions();
+        SelectAllSerialPorts = false;
+        SelectAllTcpSlaves = false;
+        SelectAllSlaves = false;
+        SelectAllMappings = false;
+    }
+
+    private async Task SaveConfigAsync()
+    {
+        Status = await _gateway.SaveConfigAsync(SelectedGateway!.Address, Config);
     }
 
     private AsyncRelayCommand AddRowCommand<T>(Func<ObservableCollection<T>> rows) where T : new()
