@@ -170,10 +170,6 @@ public partial class MainWindow : Window
 
         var shift = removedIndexes.Count(index => index < oldIndex);
         var newIndex = oldIndex - shift;
-        if (removedIndexes.Contains(oldIndex))
-        {
-            newIndex = oldIndex - shift;
-        }
 
         if (newIndex < 0)
         {
